@@ -1,0 +1,11 @@
+using System;
+
+namespace LocatorEngine
+{
+	public class ExUri : Uri
+	{
+		public ExUri(string uriString) : base(uriString)
+		{
+		}
+	}
+}
