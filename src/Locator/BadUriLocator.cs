@@ -34,7 +34,7 @@ namespace Locator
 
 				if (result == HttpStatusCode.OK && data != null)
 				{
-					WebPageParser wpp = new WebPageParser(uri, contentType,encoding);
+					WebPageParser wpp = new WebPageParser(localUri, contentType,encoding);
 					wpp.FlushData(data);
 					
 					foreach (ExUri eUri in wpp.PageUries)
@@ -117,8 +117,9 @@ namespace Locator
 				ms.Close();
 				responseStream.Close();
 			}
+			HttpStatusCode status = response.StatusCode;
 			response.Close();
-			return response.StatusCode;
+			return status;
 		}
 	}
 }
