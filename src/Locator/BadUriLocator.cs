@@ -30,17 +30,18 @@ namespace Locator
 				string contentType;
 				string encoding;
 				byte[] data;
-				HttpStatusCode result = CheckContent(localUri, uri, out contentType,out encoding, out data);
+				ExUri pageUri;
+				HttpStatusCode result = CheckContent(localUri, uri, out contentType,out encoding, out data, out pageUri);
 
 				if (result == HttpStatusCode.OK && data != null)
 				{
-					WebPageParser wpp = new WebPageParser(localUri, contentType,encoding);
+					WebPageParser wpp = new WebPageParser(pageUri, contentType,encoding);
 					wpp.FlushData(data);
 					
 					foreach (ExUri eUri in wpp.PageUries)
 					{
 						if (!_gettedUries.Contains(eUri.AbsoluteUri)&& 
-							eUri.Host==uri.Host)
+							eUri.Host==uri.Host && eUri.Scheme.StartsWith(Uri.UriSchemeHttp))
 						{
 							_uriQueue.Enqueue(eUri);
 							_gettedUries.Add(eUri.AbsoluteUri);
@@ -65,11 +66,12 @@ namespace Locator
 			} while (_uriQueue.Count>0);
 		}
 
-		HttpStatusCode CheckContent(ExUri uri, ExUri referer, out string contentType, out string encoding, out byte[] data)
+		HttpStatusCode CheckContent(ExUri uri, ExUri referer, out string contentType, out string encoding, out byte[] data, out ExUri pageUri)
 		{
 			data = null;
 			encoding = "";
 			contentType = "";
+			pageUri = uri;
 
 			// Создаем запрос
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(uri);
@@ -88,6 +90,11 @@ namespace Locator
 			catch (WebException ex)
 			{
 				response = (HttpWebResponse)ex.Response;
+				// ответа нет: адрес недоступен
+				if (response == null)
+				{
+					return 0;
+				}
 			}
 
 			// разбор типа содержимого
@@ -112,6 +119,8 @@ namespace Locator
 				} while (readCount > 0);
 
 				data = ms.ToArray();
+				// после перенаправления ссылки считаем от конечного адреса
+				pageUri = new ExUri(response.ResponseUri.AbsoluteUri);
 
 				// закрываем потоки
 				ms.Close();

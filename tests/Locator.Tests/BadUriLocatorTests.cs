@@ -12,7 +12,7 @@ namespace Locator.Tests
 	{
 		private Dictionary<string, string> _site = new Dictionary<string, string>
 		{
-			{ "/", "<a href=\"page.html\">p</a><a href=\"missing.html\">m</a><a href=\"docs/\">d</a><img src=\"logo.png\"><a href=\"http://127.0.0.2/x\">o</a>" },
+			{ "/", "<a href=\"page.html\">p</a><a href=\"missing.html\">m</a><a href=\"docs\">d</a><img src=\"logo.png\"><a href=\"http://127.0.0.2/x\">o</a><a href=\"http://127.0.0.1:1/dead.html\">x</a><a href=\"mailto:a@127.0.0.1\">@</a>" },
 			{ "/page.html", "<a href=\"/\">home</a>" },
 			{ "/docs/", "<a href=\"inner.html\">i</a>" },
 			{ "/docs/inner.html", "ok" },
@@ -44,8 +44,8 @@ namespace Locator.Tests
 			Dictionary<string, HttpStatusCode> expected = new Dictionary<string, HttpStatusCode>
 			{
 				{ root, HttpStatusCode.OK }, { root + "page.html", HttpStatusCode.OK },
-				{ root + "missing.html", HttpStatusCode.NotFound }, { root + "docs/", HttpStatusCode.OK },
-				{ root + "logo.png", HttpStatusCode.OK }, { root + "docs/inner.html", HttpStatusCode.OK }
+				{ root + "missing.html", HttpStatusCode.NotFound }, { root + "docs", HttpStatusCode.OK },
+				{ root + "logo.png", HttpStatusCode.OK }, { root + "docs/inner.html", HttpStatusCode.OK }, { "http://127.0.0.1:1/dead.html", 0 }
 			};
 			Assert.Equal(expected, checkedUries);
 			Assert.Equal(root, linqsend[root + "missing.html"]);
@@ -62,6 +62,10 @@ namespace Locator.Tests
 					byte[] data = Encoding.UTF8.GetBytes(body);
 					context.Response.ContentType = context.Request.Url.AbsolutePath.EndsWith(".png") ? "image/png" : "text/html; charset=utf-8";
 					context.Response.OutputStream.Write(data, 0, data.Length);
+				}
+				else if (_site.ContainsKey(context.Request.Url.AbsolutePath + "/"))
+				{
+					context.Response.Redirect(context.Request.Url.AbsolutePath + "/");
 				}
 				else
 				{
