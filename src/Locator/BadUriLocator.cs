@@ -12,7 +12,6 @@ namespace Locator
 		public event EventHandler<CheckProgressEventArgs> UriChackedHappens = delegate { };
 		List<String> _gettedUries = new List<string>();
 		Queue<ExUri> _uriQueue = new Queue<ExUri>();
-		private int uritocheck;
 		private Dictionary<string, string> _fromlink = new Dictionary<string, string>();
 
 		public BadUriLocator()
